@@ -1,0 +1,5 @@
+namespace DrameRo.FileShredder.Core;
+
+public class Class1
+{
+}

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using DrameRo.FileShredder.Core.Algorithms;
 
 namespace DrameRo.FileShredder.Core.Engine;
@@ -116,10 +117,12 @@ public sealed class ShredEngine
                 item.Stage = ShredStage.Overwrite;
                 ItemUpdated?.Invoke(this, item);
 
-                await OverwriteFileAsync(item.Path, fi.Length, algorithm, progress01 =>
+                long written = 0;
+                var stopwatch = Stopwatch.StartNew();
+                await OverwriteFileAsync(item.Path, fi.Length, algorithm, (progress01, chunk) =>
                 {
-                    item.Progress01 = progress01;
-                    Progress?.Invoke(this, new ShredProgress(item, progress01, 0, null));
+                    written += chunk;
+                    ReportProgress(item, progress01, written, stopwatch);
                 }, ct).ConfigureAwait(false);
 
                 item.Stage = ShredStage.Metadata;
@@ -177,6 +180,7 @@ public sealed class ShredEngine
                 // Runs on every path, including continue and break, so the in-progress count stays
                 // balanced.
                 Interlocked.Decrement(ref _inProgress);
+                if (_config.StopAfterCurrentFile) _stopAfterCurrent = true;
             }
         }
     }
@@ -192,7 +196,7 @@ public sealed class ShredEngine
             item.Stage = ShredStage.Overwrite;
             ItemUpdated?.Invoke(this, item);
 
-            await ShredDirectoryContentsAsync(item.Path, algorithm, ct).ConfigureAwait(false);
+            await ShredDirectoryContentsAsync(item, algorithm, ct).ConfigureAwait(false);
 
             item.Stage = ShredStage.Metadata;
             ItemUpdated?.Invoke(this, item);
@@ -234,14 +238,17 @@ public sealed class ShredEngine
     /// Shreds the files one at a time. A failure on one file, such as a locked file, is swallowed
     /// so the remaining files are still processed.
     /// </summary>
-    private async Task ShredDirectoryContentsAsync(string directoryPath, IShredAlgorithm algorithm, CancellationToken ct)
+    private async Task ShredDirectoryContentsAsync(ShredItem item, IShredAlgorithm algorithm, CancellationToken ct)
     {
+        var directoryPath = item.Path;
         if (!Directory.Exists(directoryPath)) return;
 
         // enumerate all files recursively
         var files = Directory.GetFiles(directoryPath, "*", SearchOption.AllDirectories);
         var totalFiles = files.Length;
         var processedFiles = 0;
+        long written = 0;
+        var stopwatch = Stopwatch.StartNew();
 
         foreach (var filePath in files)
         {
@@ -252,7 +259,7 @@ public sealed class ShredEngine
                 var fi = new FileInfo(filePath);
                 if (fi.Exists)
                 {
-                    await OverwriteFileAsync(filePath, fi.Length, algorithm, _ => { }, ct).ConfigureAwait(false);
+                    await OverwriteFileAsync(filePath, fi.Length, algorithm, (_, chunk) => written += chunk, ct).ConfigureAwait(false);
                     await _metadata.RemoveADSAsync(filePath, ct).ConfigureAwait(false);
                     await _metadata.CleanClusterTipsAsync(filePath, ct).ConfigureAwait(false);
                     await _metadata.RemoveReparsePointsAsync(filePath, ct).ConfigureAwait(false);
@@ -277,6 +284,7 @@ public sealed class ShredEngine
 
             processedFiles++;
             var dirProgress = totalFiles > 0 ? (double)processedFiles / totalFiles : 0.0;
+            ReportProgress(item, dirProgress, written, stopwatch);
         }
 
         // After deleting files, try to remove empty directories deepest-first
@@ -304,6 +312,19 @@ public sealed class ShredEngine
     }
 
     /// <summary>
+    /// Sets the item's progress and raises Progress with the speed and remaining time of the item's
+    /// overwrite so far; the ETA is null while nothing is done, and zero at the end.
+    /// </summary>
+    private void ReportProgress(ShredItem item, double progress01, long bytesWritten, Stopwatch stopwatch)
+    {
+        item.Progress01 = progress01;
+        var elapsed = stopwatch.Elapsed;
+        var mbPerSec = bytesWritten / (1024.0 * 1024.0) / elapsed.TotalSeconds;
+        TimeSpan? eta = progress01 > 0 ? elapsed * ((1 - progress01) / progress01) : null;
+        Progress?.Invoke(this, new ShredProgress(item, progress01, mbPerSec, eta));
+    }
+
+    /// <summary>
     /// Writes `length` bytes in every pass, starting at offset 0, and flushes after each pass.
     /// WriteThrough sends the writes on to the device.
     /// </summary>
@@ -311,7 +332,7 @@ public sealed class ShredEngine
         string path,
         long length,
         IShredAlgorithm algorithm,
-        Action<double> reportProgress,
+        Action<double, long> reportProgress,
         CancellationToken ct)
     {
         await using var fs = new FileStream(
@@ -381,7 +402,7 @@ public sealed class ShredEngine
                     // Clamped to 1.0, and a zero-length file never enters this loop, so there is
                     // no division by zero.
                     var pass01 = Math.Min(1.0, (double)totalWritten / totalToWrite);
-                    reportProgress(pass01);
+                    reportProgress(pass01, chunk);
                 }
 
                 await fs.FlushAsync(ct).ConfigureAwait(false);

@@ -25,7 +25,7 @@ public sealed class ShredItem
     public ShredStatus Status { get; set; } = ShredStatus.Queued;
 
     /// <summary>
-    /// Fraction done, from 0 to 1; set to 1.0 only when the item completes.
+    /// Fraction done, from 0 to 1, updated as the overwrite goes; 1.0 when the item completes.
     /// </summary>
     public double Progress01 { get; set; } // 0..1
     public string? Message { get; set; }

@@ -1,8 +1,8 @@
 namespace DrameRo.FileShredder.Core.Engine;
 
 /// <summary>
-/// Snapshot sent on each write chunk; Item is the live object, so its fields may change after the
-/// event is raised.
+/// Snapshot sent on each write chunk of a file, and after each file of a folder; Item is the live
+/// object, so its fields may change after the event is raised.
 /// </summary>
 public readonly struct ShredProgress
 {

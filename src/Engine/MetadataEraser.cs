@@ -58,7 +58,7 @@ public sealed class MetadataEraser
             using var fs = new FileStream(filePath, FileMode.Open, FileAccess.Write, FileShare.None, 4096, FileOptions.WriteThrough);
             var length = fs.Length;
             var tip = length % clusterSize;
-            if (length == 0 || tip == 0) return Task.CompletedTask;
+            if (tip == 0) return Task.CompletedTask;
 
             fs.Position = length;
             fs.Write(new byte[clusterSize - tip]);

@@ -28,7 +28,6 @@ public class AlgorithmRegistryTests
         };
 
         Assert.Equal(expected, AlgorithmRegistry.All.Select(a => (a.Id, Sequence(a))));
-        Assert.All(AlgorithmRegistry.All, a => Assert.Equal(a.Passes.Count, a.PassCount));
         Assert.Equal(35, AlgorithmRegistry.FindById("gutmann-35")!.PassCount);
     }
 

@@ -7,11 +7,11 @@ public abstract class TempFolder : IDisposable
 {
     protected readonly string Dir = Directory.CreateTempSubdirectory("shredder-tests-").FullName;
 
-    protected string WriteFile(string name, int length, byte fill = 0xAB)
+    protected string WriteFile(string name, int length)
     {
         var path = Path.Combine(Dir, name);
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        File.WriteAllBytes(path, Enumerable.Repeat(fill, length).ToArray());
+        File.WriteAllBytes(path, Enumerable.Repeat((byte)0xAB, length).ToArray());
         return path;
     }
 

@@ -114,6 +114,19 @@ public sealed class ShredEngine
                 // per pass.
                 item.SizeBytes = fi.Length;
 
+                // Remove read-only / system attributes so the overwrite and deletion can succeed.
+                try
+                {
+                    var attrs = File.GetAttributes(item.Path);
+                    attrs &= ~FileAttributes.ReadOnly;
+                    attrs &= ~FileAttributes.System;
+                    File.SetAttributes(item.Path, attrs);
+                }
+                catch
+                {
+                    // ignore – best effort
+                }
+
                 item.Stage = ShredStage.Overwrite;
                 ItemUpdated?.Invoke(this, item);
 
@@ -137,19 +150,6 @@ public sealed class ShredEngine
 
                 item.Stage = ShredStage.Finalize;
                 ItemUpdated?.Invoke(this, item);
-
-                // Remove read-only / system attributes so deletion can succeed.
-                try
-                {
-                    var attrs = File.GetAttributes(item.Path);
-                    attrs &= ~FileAttributes.ReadOnly;
-                    attrs &= ~FileAttributes.System;
-                    File.SetAttributes(item.Path, attrs);
-                }
-                catch
-                {
-                    // ignore – best effort
-                }
 
                 // Throws if the file is still locked or read-only; the general catch then marks
                 // the item as Error.
@@ -217,7 +217,7 @@ public sealed class ShredEngine
             }
             catch { }
 
-            // Recursive delete removes anything the per-file pass could not remove.
+            // Recursive delete removes the folders the per-file pass could not remove.
             Directory.Delete(item.Path, true);
 
             item.Stage = ShredStage.Done;
@@ -235,8 +235,8 @@ public sealed class ShredEngine
     }
 
     /// <summary>
-    /// Shreds the files one at a time. A failure on one file, such as a locked file, is swallowed
-    /// so the remaining files are still processed.
+    /// Shreds the files one at a time. A failure on one file, such as a locked file, is thrown only
+    /// after the remaining files are processed.
     /// </summary>
     private async Task ShredDirectoryContentsAsync(ShredItem item, IShredAlgorithm algorithm, CancellationToken ct)
     {
@@ -249,6 +249,7 @@ public sealed class ShredEngine
         var processedFiles = 0;
         long written = 0;
         var stopwatch = Stopwatch.StartNew();
+        Exception? failure = null;
 
         foreach (var filePath in files)
         {
@@ -259,12 +260,6 @@ public sealed class ShredEngine
                 var fi = new FileInfo(filePath);
                 if (fi.Exists)
                 {
-                    await OverwriteFileAsync(filePath, fi.Length, algorithm, (_, chunk) => written += chunk, ct).ConfigureAwait(false);
-                    await _metadata.RemoveADSAsync(filePath, ct).ConfigureAwait(false);
-                    await _metadata.CleanClusterTipsAsync(filePath, ct).ConfigureAwait(false);
-                    await _metadata.RemoveReparsePointsAsync(filePath, ct).ConfigureAwait(false);
-                    await _metadata.RandomizeTimestampsAndNameAsync(filePath, ct).ConfigureAwait(false);
-
                     try
                     {
                         var attrs = File.GetAttributes(filePath);
@@ -274,12 +269,19 @@ public sealed class ShredEngine
                     }
                     catch { }
 
+                    await OverwriteFileAsync(filePath, fi.Length, algorithm, (_, chunk) => written += chunk, ct).ConfigureAwait(false);
+                    await _metadata.RemoveADSAsync(filePath, ct).ConfigureAwait(false);
+                    await _metadata.CleanClusterTipsAsync(filePath, ct).ConfigureAwait(false);
+                    await _metadata.RemoveReparsePointsAsync(filePath, ct).ConfigureAwait(false);
+                    await _metadata.RandomizeTimestampsAndNameAsync(filePath, ct).ConfigureAwait(false);
+
                     File.Delete(filePath);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // ignore per-file errors and continue
+                // keep the first per-file error and continue
+                failure ??= ex;
             }
 
             processedFiles++;
@@ -309,6 +311,9 @@ public sealed class ShredEngine
             }
         }
         catch { }
+
+        // A file that was not shredded fails the folder, so the recursive delete never removes it.
+        if (failure != null) throw failure;
     }
 
     /// <summary>

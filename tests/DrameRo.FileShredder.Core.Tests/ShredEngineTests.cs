@@ -68,15 +68,17 @@ public class ShredEngineTests : TempFolder
     }
 
     [Fact]
-    public async Task MissingAndLockedFiles_EndSkippedAndError_AndTheNextFileIsStillShredded()
+    public async Task MissingAndLockedFiles_EndSkippedAndError_AsDoesTheirFolder_AndTheNextFileIsStillShredded()
     {
         var missing = Path.Combine(Dir, "missing.bin");
-        var locked = WriteFile("locked.bin", 100);
+        var locked = WriteFile("tree/locked.bin", 100);
         var next = WriteFile("next.bin", 100);
+        var tree = Path.Combine(Dir, "tree");
         var engine = NewEngine();
         engine.Enqueue(missing, false);
         engine.Enqueue(locked, false);
         engine.Enqueue(next, false);
+        engine.Enqueue(tree, true);
 
         using (new FileStream(locked, FileMode.Open, FileAccess.Read, FileShare.None))
             await engine.StartAsync(AlgorithmRegistry.FindById("zero")!);
@@ -87,6 +89,7 @@ public class ShredEngineTests : TempFolder
         Assert.False(string.IsNullOrEmpty(ItemOf(locked).Message));
         Assert.True(File.Exists(locked));
         Assert.False(File.Exists(next));
+        Assert.Equal(ShredStatus.Error, ItemOf(tree).Status);
     }
 
     [Theory]

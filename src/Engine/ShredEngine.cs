@@ -59,10 +59,7 @@ public sealed class ShredEngine
         int dop = Math.Max(1, _config.MaxDegreeOfParallelism);
         var workers = new List<Task>(dop);
         for (int i = 0; i < dop; i++)
-        {
-            Func<Task> worker = () => WorkerAsync(algorithm, cancellationToken);
-            workers.Add(Task.Run(worker, cancellationToken));
-        }
+            workers.Add(Task.Run(() => WorkerAsync(algorithm, cancellationToken), cancellationToken));
 
         await Task.WhenAll(workers);
     }

@@ -403,8 +403,8 @@ public sealed class ShredEngine
 
                     // Clamped to 1.0, and a zero-length file never enters this loop, so there is
                     // no division by zero.
-                    var pass01 = Math.Min(1.0, (double)totalWritten / totalToWrite);
-                    reportProgress(pass01, chunk);
+                    var progress01 = Math.Min(1.0, (double)totalWritten / totalToWrite);
+                    reportProgress(progress01, chunk);
                 }
 
                 await fs.FlushAsync(ct).ConfigureAwait(false);
